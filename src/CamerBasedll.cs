@@ -13,7 +13,8 @@ using HalconDotNet;
 using Kintai.VisionandPlc.Extension;
 using Kintai.VisionCore;
 using Microsoft.Extensions.Logging;
-using Ookii.Dialogs.WinForms;
+using QT.Common;
+using QT.VisionWindow;
 using VisionApplication;
 
 namespace ZenviNo

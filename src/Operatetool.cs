@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Windows.Forms;
 using QT.Common;
-using Ookii.Dialogs.WinForms;//FolderBrowserDialog的新类扩展
 using static QT.VisionWindow.WindowPresenter.DrawSelectAreaAndExcutePresenter;
 using QT.VisionWindow;
 
