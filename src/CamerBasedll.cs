@@ -438,7 +438,7 @@ namespace ZenviNo
 				{
 					saveTask.ContinueWith(delegate(Task t)
 					{
-						if (!t.IsCompleted)
+						if (t.IsCompleted)
 						{
 							if (index >= MaxQueue)
 							{
@@ -450,7 +450,6 @@ namespace ZenviNo
 							}
 						}
 					});
-					saveTask.Dispose();
 				}
 			}
 			catch (Exception ex2)
@@ -1262,11 +1261,10 @@ namespace ZenviNo
 					Solution._logger.LogInformation("图像添加完成");
 					AddOutPutParam("图像宽度", DataType.Int.ToString(), Width);
 					AddOutPutParam("图像高度", DataType.Int.ToString(), Height);
-					// Width / 2 is integer division, so a width of 1025 gives 512. The value
-					// published as the centre row is taken from the width, and the centre column
-					// from the height.
-					AddOutPutParam("图像中心行坐标", DataType.Double.ToString(), Width / 2);
-					AddOutPutParam("图像中心列坐标", DataType.Double.ToString(), Height / 2);
+					// Width / 2 is integer division, so a width of 1025 gives 512. The centre row
+					// is taken from the height, and the centre column from the width.
+					AddOutPutParam("图像中心行坐标", DataType.Double.ToString(), Height / 2);
+					AddOutPutParam("图像中心列坐标", DataType.Double.ToString(), Width / 2);
 					AddOutPutParam("图像路径", DataType.String.ToString(), L_imageFiles);
 				}
 				// The run reports success even when no initialized image was produced; in that

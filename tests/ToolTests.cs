@@ -44,6 +44,8 @@ namespace Tests
             Assert.True(tool.ExeModule());
             Assert.Equal(64, tool.Outputs["图像宽度"]);
             Assert.Equal(48, tool.Outputs["图像高度"]);
+            Assert.Equal(24, tool.Outputs["图像中心行坐标"]);
+            Assert.Equal(32, tool.Outputs["图像中心列坐标"]);
             Assert.Equal(true, tool.Outputs["模块运行状态"]);
             Assert.Single(tool.GetJoeName().ResultsDic["采集图像"]);
 
