@@ -99,7 +99,7 @@ namespace Kintai.VisionCore
 
         public void DelectOutput()
         {
-            Outputs?.Clear();
+            Outputs = new Dictionary<string, object>();
         }
 
         public Cthread GetJoeName()

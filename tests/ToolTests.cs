@@ -1,6 +1,9 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Runtime.Serialization.Formatters.Binary;
+using System.Threading;
+using HalconDotNet;
 using Kintai.VisionCore;
 using VisionApplication;
 using Xunit;
@@ -34,6 +37,37 @@ namespace Tests
             tool.ModuleParam = new ModuleParam { ProjectID = 1, ModuleName = "采集图像", IsUse = true };
             new Cthread(tool.jobName).L_toolList.Add(tool);
             return tool;
+        }
+
+        /// <summary>The only camera the host lists: "Cam1", on this test's folder.</summary>
+        private CamerBase Camera()
+        {
+            CamerProject.Instance.AcqDeviceList.Clear();
+            CamerBase camera = new CamerBase("Cam1", dir);
+            CamerProject.Instance.AcqDeviceList.Add(camera);
+            return camera;
+        }
+
+        private static string Console(Action action)
+        {
+            TextWriter console = System.Console.Out;
+            StringWriter captured = new StringWriter();
+            System.Console.SetOut(captured);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                System.Console.SetOut(console);
+            }
+            return captured.ToString();
+        }
+
+        private static (int, int) Size(HImage image)
+        {
+            image.GetImageSize(out int width, out int height);
+            return (width, height);
         }
 
         [Fact]
@@ -74,6 +108,114 @@ namespace Tests
             tool.HImage.GetImageSize(out int width, out int height);
             Assert.Equal(128, width);
             Assert.Equal(48, height);
+        }
+    
+        [Fact]
+        public void TriggeredCameraPublishesItsFrame()
+        {
+            MakeImage("frame.png", 40, 30);
+            Camera();
+            CamerBasedll tool = ToolInJob(ImageSourceMode.相机模式);
+            tool.AutoCamer = true;
+            tool.DeviceName = "Cam1";
+            Assert.True(tool.ExeModule());
+            Assert.Equal(1, tool.m_AcqDevice._TrigerMode);
+            Assert.Equal((40, 30), Size(tool.HImage));
+
+            tool.DeviceName = "Cam2";
+            Assert.Contains("未连接相机", Console(() => Assert.False(tool.ExeModule())));
+        }
+
+        [Fact]
+        public void FreeRunningCameraTilesItsFramesAndMarksTheBatchStart()
+        {
+            MakeImage("a.png");
+            MakeImage("b.png");
+            Camera().SetTriggerMode(TRIGGER_MODE.ON);
+            int flystatic = 0;
+            Project.Flystatic = (id, first) => flystatic++;
+            CamerBasedll tool = ToolInJob(ImageSourceMode.相机模式);
+            tool.DeviceName = "Cam1";
+            tool.bTileImage = true;
+            tool.numImage = 2;
+            tool.numTileImage = 2;
+            Assert.True(tool.ExeModule());
+            Assert.Equal(0, tool.m_AcqDevice._TrigerMode);
+            Assert.Equal((128, 48), Size(tool.HImage));
+            Assert.Equal(1, flystatic);
+        }
+
+        [Fact]
+        public void BatchIsSavedRotatedAndAShortBatchIsReported()
+        {
+            MakeImage("frame.png", 40, 30);
+            Camera();
+            bool? saved = null;
+            ManualResetEvent answered = new ManualResetEvent(false);
+            Project.SaveImg = (id, all) => { saved = all; answered.Set(); };
+            CamerBasedll tool = ToolInJob(ImageSourceMode.相机模式);
+            tool.AutoCamer = true;
+            tool.DeviceName = "Cam1";
+            tool.SaveImage = true;
+            tool.MaxQueue = 2;
+            tool.imageSavePath = Path.Combine(dir, "save");
+            Directory.CreateDirectory(tool.imageSavePath);
+            tool.Beforimgstr = "a";
+            tool.Lastimgstr = "b";
+            tool.rotaimg = IMG_Rotate.顺时针90度;
+            Assert.True(tool.ExeModule());
+            Assert.True(tool.ExeModule());
+            Assert.True(answered.WaitOne(5000));
+            Assert.True(saved);
+            foreach (string name in new[] { "a0b.jpg", "a1b.jpg" })
+            {
+                HImage image = new HImage();
+                image.ReadImage(Path.Combine(tool.imageSavePath, name));
+                Assert.Equal((30, 40), Size(image));
+            }
+
+            tool.MaxQueue = 3;
+            Assert.Contains(tool.jobName + "丢图", Console(() => tool.ClearQueue()));
+        }
+
+        [Fact]
+        public void ClearimageCacheDeletesTheBatchFilesAndSubfolders()
+        {
+            CamerBasedll tool = ToolInJob(ImageSourceMode.相机模式);
+            tool.imageSavePath = dir;
+            tool.Beforimgstr = "a";
+            tool.Lastimgstr = "b";
+            MakeImage("a0b.jpg");
+            MakeImage("other.jpg");
+            Directory.CreateDirectory(Path.Combine(dir, "sub"));
+            Assert.True(tool.ClearimageCache());
+            Assert.False(File.Exists(Path.Combine(dir, "a0b.jpg")));
+            Assert.False(Directory.Exists(Path.Combine(dir, "sub")));
+            Assert.True(File.Exists(Path.Combine(dir, "other.jpg")));
+        }
+
+        [Fact]
+        public void RestoredToolGetsDefaultsAndItsCameraFromMoudelJson()
+        {
+            CamerBase camera = Camera();
+            CamerBasedll tool = ToolInJob(ImageSourceMode.相机模式);
+            tool.reCaptureNum = 0;
+            string json = Path.Combine(Configuration.Systempath, "Moudel.json");
+            File.WriteAllText(json, "{\"Camlist\": {\"projectname\": \"fenbezo\", \"camlist\": \"1,Cam1\"}}");
+            try
+            {
+                MemoryStream stream = new MemoryStream();
+                new BinaryFormatter().Serialize(stream, tool);
+                stream.Position = 0;
+                CamerBasedll restored = (CamerBasedll)new BinaryFormatter().Deserialize(stream);
+                Assert.Equal(2, restored.reCaptureNum);
+                Assert.Equal("Cam1", restored.DeviceName);
+                Assert.Same(camera, restored.m_AcqDevice);
+            }
+            finally
+            {
+                File.Delete(json);
+            }
         }
     }
 }
