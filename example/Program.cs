@@ -41,6 +41,7 @@ static class Program
 
         if (args.Length < 3)
         {
+            UI_CamerBase.Instance.SetTool(tool);
             Application.Run(UI_CamerBase.Instance);
             using (FileStream fs = File.Create(args[0]))
                 new BinaryFormatter().Serialize(fs, tool);

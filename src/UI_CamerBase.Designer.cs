@@ -1,8 +1,11 @@
+using System.ComponentModel;
+using System.Windows.Forms;
+
 namespace ZenviNo
 {
     partial class UI_CamerBase
     {
-        private System.ComponentModel.IContainer components = null;
+        private IContainer components = null;
 
         protected override void Dispose(bool disposing)
         {
@@ -15,63 +18,345 @@ namespace ZenviNo
 
         private void InitializeComponent()
         {
-            this.tbx_imagePath = new System.Windows.Forms.TextBox();
-            this.tbx_imageDirectoryPath = new System.Windows.Forms.TextBox();
-            this.lbl_imageName = new System.Windows.Forms.Label();
-            this.lbl_imageNum = new System.Windows.Forms.Label();
+            this.tlp_settings = new TableLayoutPanel();
+            this.btn_selectImage = new Button();
+            this.tbx_imagePath = new TextBox();
+            this.btn_selectDirectory = new Button();
+            this.tbx_imageDirectoryPath = new TextBox();
+            this.btn_last = new Button();
+            this.btn_next = new Button();
+            this.lbl_imageName = new Label();
+            this.lbl_imageNum = new Label();
+            this.chk_RGBToGray = new CheckBox();
+            this.btn_run = new Button();
+            this.lbl_imageSourceMode = new Label();
+            this.cmb_imageSourceMode = new ComboBox();
+            this.lbl_DeviceName = new Label();
+            this.cmb_DeviceName = new ComboBox();
+            this.chk_AutoCamer = new CheckBox();
+            this.chk_Usumodeldata = new CheckBox();
+            this.lbl_ExposureTime = new Label();
+            this.nud_ExposureTime = new NumericUpDown();
+            this.lbl_GainTime = new Label();
+            this.nud_GainTime = new NumericUpDown();
+            this.chk_SaveImage = new CheckBox();
+            this.tbx_imageSavePath = new TextBox();
+            this.lbl_Beforimgstr = new Label();
+            this.tbx_Beforimgstr = new TextBox();
+            this.lbl_Lastimgstr = new Label();
+            this.tbx_Lastimgstr = new TextBox();
+            this.lbl_rotaimg = new Label();
+            this.cmb_rotaimg = new ComboBox();
+            this.chk_bTileImage = new CheckBox();
+            this.lbl_numImage = new Label();
+            this.nud_numImage = new NumericUpDown();
+            this.lbl_numTileImage = new Label();
+            this.nud_numTileImage = new NumericUpDown();
+            this.chk_bReCapture = new CheckBox();
+            this.lbl_timeout = new Label();
+            this.nud_timeout = new NumericUpDown();
+            this.lbl_reCaptureNum = new Label();
+            this.nud_reCaptureNum = new NumericUpDown();
+            this.chk_checkImgphi = new CheckBox();
+            this.nud_ImgPhi = new NumericUpDown();
+            this.chk_Distrocalibcheck = new CheckBox();
+            this.tbx_Distorcalibmodel = new TextBox();
             this.hWindow_Final1 = new QT.VisionWindow.HWindow_Final();
+            this.tlp_settings.SuspendLayout();
+            ((ISupportInitialize)(this.nud_ExposureTime)).BeginInit();
+            ((ISupportInitialize)(this.nud_GainTime)).BeginInit();
+            ((ISupportInitialize)(this.nud_numImage)).BeginInit();
+            ((ISupportInitialize)(this.nud_numTileImage)).BeginInit();
+            ((ISupportInitialize)(this.nud_timeout)).BeginInit();
+            ((ISupportInitialize)(this.nud_reCaptureNum)).BeginInit();
+            ((ISupportInitialize)(this.nud_ImgPhi)).BeginInit();
             this.SuspendLayout();
-            // 
-            // tbx_imagePath
-            // 
-            this.tbx_imagePath.Location = new System.Drawing.Point(12, 12);
+            this.tlp_settings.AutoSize = true;
+            this.tlp_settings.ColumnCount = 2;
+            this.tlp_settings.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, 110F));
+            this.tlp_settings.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, 220F));
+            this.tlp_settings.Controls.Add(this.btn_selectImage, 0, 0);
+            this.tlp_settings.Controls.Add(this.tbx_imagePath, 1, 0);
+            this.tlp_settings.Controls.Add(this.btn_selectDirectory, 0, 1);
+            this.tlp_settings.Controls.Add(this.tbx_imageDirectoryPath, 1, 1);
+            this.tlp_settings.Controls.Add(this.btn_last, 0, 2);
+            this.tlp_settings.Controls.Add(this.btn_next, 1, 2);
+            this.tlp_settings.Controls.Add(this.lbl_imageName, 0, 3);
+            this.tlp_settings.Controls.Add(this.lbl_imageNum, 1, 3);
+            this.tlp_settings.Controls.Add(this.chk_RGBToGray, 0, 4);
+            this.tlp_settings.Controls.Add(this.btn_run, 1, 4);
+            this.tlp_settings.Controls.Add(this.lbl_imageSourceMode, 0, 5);
+            this.tlp_settings.Controls.Add(this.cmb_imageSourceMode, 1, 5);
+            this.tlp_settings.Controls.Add(this.lbl_DeviceName, 0, 6);
+            this.tlp_settings.Controls.Add(this.cmb_DeviceName, 1, 6);
+            this.tlp_settings.Controls.Add(this.chk_AutoCamer, 0, 7);
+            this.tlp_settings.Controls.Add(this.chk_Usumodeldata, 1, 7);
+            this.tlp_settings.Controls.Add(this.lbl_ExposureTime, 0, 8);
+            this.tlp_settings.Controls.Add(this.nud_ExposureTime, 1, 8);
+            this.tlp_settings.Controls.Add(this.lbl_GainTime, 0, 9);
+            this.tlp_settings.Controls.Add(this.nud_GainTime, 1, 9);
+            this.tlp_settings.Controls.Add(this.chk_SaveImage, 0, 10);
+            this.tlp_settings.Controls.Add(this.tbx_imageSavePath, 1, 10);
+            this.tlp_settings.Controls.Add(this.lbl_Beforimgstr, 0, 11);
+            this.tlp_settings.Controls.Add(this.tbx_Beforimgstr, 1, 11);
+            this.tlp_settings.Controls.Add(this.lbl_Lastimgstr, 0, 12);
+            this.tlp_settings.Controls.Add(this.tbx_Lastimgstr, 1, 12);
+            this.tlp_settings.Controls.Add(this.lbl_rotaimg, 0, 13);
+            this.tlp_settings.Controls.Add(this.cmb_rotaimg, 1, 13);
+            this.tlp_settings.Controls.Add(this.chk_bTileImage, 0, 14);
+            this.tlp_settings.Controls.Add(this.lbl_numImage, 0, 15);
+            this.tlp_settings.Controls.Add(this.nud_numImage, 1, 15);
+            this.tlp_settings.Controls.Add(this.lbl_numTileImage, 0, 16);
+            this.tlp_settings.Controls.Add(this.nud_numTileImage, 1, 16);
+            this.tlp_settings.Controls.Add(this.chk_bReCapture, 0, 17);
+            this.tlp_settings.Controls.Add(this.lbl_timeout, 0, 18);
+            this.tlp_settings.Controls.Add(this.nud_timeout, 1, 18);
+            this.tlp_settings.Controls.Add(this.lbl_reCaptureNum, 0, 19);
+            this.tlp_settings.Controls.Add(this.nud_reCaptureNum, 1, 19);
+            this.tlp_settings.Controls.Add(this.chk_checkImgphi, 0, 20);
+            this.tlp_settings.Controls.Add(this.nud_ImgPhi, 1, 20);
+            this.tlp_settings.Controls.Add(this.chk_Distrocalibcheck, 0, 21);
+            this.tlp_settings.Controls.Add(this.tbx_Distorcalibmodel, 1, 21);
+            this.tlp_settings.Dock = DockStyle.Left;
+            this.tlp_settings.Name = "tlp_settings";
+            this.tlp_settings.RowCount = 22;
+            this.btn_selectImage.Dock = DockStyle.Fill;
+            this.btn_selectImage.Name = "btn_selectImage";
+            this.btn_selectImage.Text = "选择图像";
+            this.btn_selectImage.Click += new System.EventHandler(this.btn_selectImage_Click);
+            this.tbx_imagePath.Dock = DockStyle.Fill;
             this.tbx_imagePath.Name = "tbx_imagePath";
             this.tbx_imagePath.ReadOnly = true;
-            this.tbx_imagePath.Size = new System.Drawing.Size(300, 21);
-            // 
-            // tbx_imageDirectoryPath
-            // 
-            this.tbx_imageDirectoryPath.Location = new System.Drawing.Point(12, 39);
+            this.btn_selectDirectory.Dock = DockStyle.Fill;
+            this.btn_selectDirectory.Name = "btn_selectDirectory";
+            this.btn_selectDirectory.Text = "选择文件夹";
+            this.btn_selectDirectory.Click += new System.EventHandler(this.btn_selectDirectory_Click);
+            this.tbx_imageDirectoryPath.Dock = DockStyle.Fill;
             this.tbx_imageDirectoryPath.Name = "tbx_imageDirectoryPath";
             this.tbx_imageDirectoryPath.ReadOnly = true;
-            this.tbx_imageDirectoryPath.Size = new System.Drawing.Size(300, 21);
-            // 
-            // lbl_imageName
-            // 
+            this.btn_last.Dock = DockStyle.Fill;
+            this.btn_last.Name = "btn_last";
+            this.btn_last.Text = "上一张";
+            this.btn_last.Click += new System.EventHandler(this.btn_last_Click);
+            this.btn_next.Dock = DockStyle.Fill;
+            this.btn_next.Name = "btn_next";
+            this.btn_next.Text = "下一张";
+            this.btn_next.Click += new System.EventHandler(this.btn_next_Click);
+            this.lbl_imageName.Anchor = AnchorStyles.Left;
             this.lbl_imageName.AutoSize = true;
-            this.lbl_imageName.Location = new System.Drawing.Point(12, 66);
             this.lbl_imageName.Name = "lbl_imageName";
-            // 
-            // lbl_imageNum
-            // 
+            this.lbl_imageNum.Anchor = AnchorStyles.Left;
             this.lbl_imageNum.AutoSize = true;
-            this.lbl_imageNum.Location = new System.Drawing.Point(250, 66);
             this.lbl_imageNum.Name = "lbl_imageNum";
-            // 
-            // hWindow_Final1
-            // 
-            this.hWindow_Final1.Location = new System.Drawing.Point(330, 12);
+            this.chk_RGBToGray.Dock = DockStyle.Fill;
+            this.chk_RGBToGray.Name = "chk_RGBToGray";
+            this.chk_RGBToGray.Text = "RGB转灰度";
+            this.chk_RGBToGray.CheckedChanged += new System.EventHandler(this.chk_RGBToGray_CheckedChanged);
+            this.btn_run.Dock = DockStyle.Fill;
+            this.btn_run.Name = "btn_run";
+            this.btn_run.Text = "运行";
+            this.btn_run.Click += new System.EventHandler(this.btn_run_Click);
+            this.lbl_imageSourceMode.Anchor = AnchorStyles.Left;
+            this.lbl_imageSourceMode.AutoSize = true;
+            this.lbl_imageSourceMode.Name = "lbl_imageSourceMode";
+            this.lbl_imageSourceMode.Text = "图像源";
+            this.cmb_imageSourceMode.Dock = DockStyle.Fill;
+            this.cmb_imageSourceMode.DropDownStyle = ComboBoxStyle.DropDownList;
+            this.cmb_imageSourceMode.Items.AddRange(new object[] {
+            "相机模式",
+            "图片模式",
+            "文件夹模式"});
+            this.cmb_imageSourceMode.Name = "cmb_imageSourceMode";
+            this.cmb_imageSourceMode.SelectedIndexChanged += new System.EventHandler(this.cmb_imageSourceMode_SelectedIndexChanged);
+            this.lbl_DeviceName.Anchor = AnchorStyles.Left;
+            this.lbl_DeviceName.AutoSize = true;
+            this.lbl_DeviceName.Name = "lbl_DeviceName";
+            this.lbl_DeviceName.Text = "相机";
+            this.cmb_DeviceName.Dock = DockStyle.Fill;
+            this.cmb_DeviceName.DropDownStyle = ComboBoxStyle.DropDownList;
+            this.cmb_DeviceName.Name = "cmb_DeviceName";
+            this.cmb_DeviceName.SelectedIndexChanged += new System.EventHandler(this.cmb_DeviceName_SelectedIndexChanged);
+            this.chk_AutoCamer.Dock = DockStyle.Fill;
+            this.chk_AutoCamer.Name = "chk_AutoCamer";
+            this.chk_AutoCamer.Text = "自动触发";
+            this.chk_AutoCamer.CheckedChanged += new System.EventHandler(this.chk_AutoCamer_CheckedChanged);
+            this.chk_Usumodeldata.Dock = DockStyle.Fill;
+            this.chk_Usumodeldata.Name = "chk_Usumodeldata";
+            this.chk_Usumodeldata.Text = "使用曝光增益";
+            this.chk_Usumodeldata.CheckedChanged += new System.EventHandler(this.chk_Usumodeldata_CheckedChanged);
+            this.lbl_ExposureTime.Anchor = AnchorStyles.Left;
+            this.lbl_ExposureTime.AutoSize = true;
+            this.lbl_ExposureTime.Name = "lbl_ExposureTime";
+            this.lbl_ExposureTime.Text = "曝光时间";
+            this.nud_ExposureTime.Dock = DockStyle.Fill;
+            this.nud_ExposureTime.Maximum = new decimal(new int[] { 10000000, 0, 0, 0 });
+            this.nud_ExposureTime.Name = "nud_ExposureTime";
+            this.nud_ExposureTime.ValueChanged += new System.EventHandler(this.nud_ExposureTime_ValueChanged);
+            this.lbl_GainTime.Anchor = AnchorStyles.Left;
+            this.lbl_GainTime.AutoSize = true;
+            this.lbl_GainTime.Name = "lbl_GainTime";
+            this.lbl_GainTime.Text = "增益";
+            this.nud_GainTime.Dock = DockStyle.Fill;
+            this.nud_GainTime.DecimalPlaces = 1;
+            this.nud_GainTime.Maximum = new decimal(new int[] { 1000, 0, 0, 0 });
+            this.nud_GainTime.Name = "nud_GainTime";
+            this.nud_GainTime.ValueChanged += new System.EventHandler(this.nud_GainTime_ValueChanged);
+            this.chk_SaveImage.Dock = DockStyle.Fill;
+            this.chk_SaveImage.Name = "chk_SaveImage";
+            this.chk_SaveImage.Text = "保存图像";
+            this.chk_SaveImage.CheckedChanged += new System.EventHandler(this.chk_SaveImage_CheckedChanged);
+            this.tbx_imageSavePath.Dock = DockStyle.Fill;
+            this.tbx_imageSavePath.Name = "tbx_imageSavePath";
+            this.tbx_imageSavePath.TextChanged += new System.EventHandler(this.tbx_imageSavePath_TextChanged);
+            this.lbl_Beforimgstr.Anchor = AnchorStyles.Left;
+            this.lbl_Beforimgstr.AutoSize = true;
+            this.lbl_Beforimgstr.Name = "lbl_Beforimgstr";
+            this.lbl_Beforimgstr.Text = "图像前缀";
+            this.tbx_Beforimgstr.Dock = DockStyle.Fill;
+            this.tbx_Beforimgstr.Name = "tbx_Beforimgstr";
+            this.tbx_Beforimgstr.TextChanged += new System.EventHandler(this.tbx_Beforimgstr_TextChanged);
+            this.lbl_Lastimgstr.Anchor = AnchorStyles.Left;
+            this.lbl_Lastimgstr.AutoSize = true;
+            this.lbl_Lastimgstr.Name = "lbl_Lastimgstr";
+            this.lbl_Lastimgstr.Text = "图像后缀";
+            this.tbx_Lastimgstr.Dock = DockStyle.Fill;
+            this.tbx_Lastimgstr.Name = "tbx_Lastimgstr";
+            this.tbx_Lastimgstr.TextChanged += new System.EventHandler(this.tbx_Lastimgstr_TextChanged);
+            this.lbl_rotaimg.Anchor = AnchorStyles.Left;
+            this.lbl_rotaimg.AutoSize = true;
+            this.lbl_rotaimg.Name = "lbl_rotaimg";
+            this.lbl_rotaimg.Text = "保存旋转";
+            this.cmb_rotaimg.Dock = DockStyle.Fill;
+            this.cmb_rotaimg.DropDownStyle = ComboBoxStyle.DropDownList;
+            this.cmb_rotaimg.Items.AddRange(new object[] {
+            "不旋转",
+            "顺时针90度",
+            "逆时针90度",
+            "旋转180度"});
+            this.cmb_rotaimg.Name = "cmb_rotaimg";
+            this.cmb_rotaimg.SelectedIndexChanged += new System.EventHandler(this.cmb_rotaimg_SelectedIndexChanged);
+            this.chk_bTileImage.Dock = DockStyle.Fill;
+            this.chk_bTileImage.Name = "chk_bTileImage";
+            this.chk_bTileImage.Text = "拼图";
+            this.chk_bTileImage.CheckedChanged += new System.EventHandler(this.chk_bTileImage_CheckedChanged);
+            this.lbl_numImage.Anchor = AnchorStyles.Left;
+            this.lbl_numImage.AutoSize = true;
+            this.lbl_numImage.Name = "lbl_numImage";
+            this.lbl_numImage.Text = "拼图数量";
+            this.nud_numImage.Dock = DockStyle.Fill;
+            this.nud_numImage.Maximum = new decimal(new int[] { 100, 0, 0, 0 });
+            this.nud_numImage.Minimum = new decimal(new int[] { 1, 0, 0, 0 });
+            this.nud_numImage.Name = "nud_numImage";
+            this.nud_numImage.ValueChanged += new System.EventHandler(this.nud_numImage_ValueChanged);
+            this.lbl_numTileImage.Anchor = AnchorStyles.Left;
+            this.lbl_numTileImage.AutoSize = true;
+            this.lbl_numTileImage.Name = "lbl_numTileImage";
+            this.lbl_numTileImage.Text = "拼图列数";
+            this.nud_numTileImage.Dock = DockStyle.Fill;
+            this.nud_numTileImage.Maximum = new decimal(new int[] { 100, 0, 0, 0 });
+            this.nud_numTileImage.Minimum = new decimal(new int[] { 1, 0, 0, 0 });
+            this.nud_numTileImage.Name = "nud_numTileImage";
+            this.nud_numTileImage.ValueChanged += new System.EventHandler(this.nud_numTileImage_ValueChanged);
+            this.chk_bReCapture.Dock = DockStyle.Fill;
+            this.chk_bReCapture.Name = "chk_bReCapture";
+            this.chk_bReCapture.Text = "超时重拍";
+            this.chk_bReCapture.CheckedChanged += new System.EventHandler(this.chk_bReCapture_CheckedChanged);
+            this.lbl_timeout.Anchor = AnchorStyles.Left;
+            this.lbl_timeout.AutoSize = true;
+            this.lbl_timeout.Name = "lbl_timeout";
+            this.lbl_timeout.Text = "超时(ms)";
+            this.nud_timeout.Dock = DockStyle.Fill;
+            this.nud_timeout.Maximum = new decimal(new int[] { 100000, 0, 0, 0 });
+            this.nud_timeout.Name = "nud_timeout";
+            this.nud_timeout.ValueChanged += new System.EventHandler(this.nud_timeout_ValueChanged);
+            this.lbl_reCaptureNum.Anchor = AnchorStyles.Left;
+            this.lbl_reCaptureNum.AutoSize = true;
+            this.lbl_reCaptureNum.Name = "lbl_reCaptureNum";
+            this.lbl_reCaptureNum.Text = "重拍次数";
+            this.nud_reCaptureNum.Dock = DockStyle.Fill;
+            this.nud_reCaptureNum.Maximum = new decimal(new int[] { 100, 0, 0, 0 });
+            this.nud_reCaptureNum.Name = "nud_reCaptureNum";
+            this.nud_reCaptureNum.ValueChanged += new System.EventHandler(this.nud_reCaptureNum_ValueChanged);
+            this.chk_checkImgphi.Dock = DockStyle.Fill;
+            this.chk_checkImgphi.Name = "chk_checkImgphi";
+            this.chk_checkImgphi.Text = "图像旋转角度";
+            this.chk_checkImgphi.CheckedChanged += new System.EventHandler(this.chk_checkImgphi_CheckedChanged);
+            this.nud_ImgPhi.Dock = DockStyle.Fill;
+            this.nud_ImgPhi.DecimalPlaces = 2;
+            this.nud_ImgPhi.Maximum = new decimal(new int[] { 360, 0, 0, 0 });
+            this.nud_ImgPhi.Minimum = new decimal(new int[] { 360, 0, 0, -2147483648 });
+            this.nud_ImgPhi.Name = "nud_ImgPhi";
+            this.nud_ImgPhi.ValueChanged += new System.EventHandler(this.nud_ImgPhi_ValueChanged);
+            this.chk_Distrocalibcheck.Dock = DockStyle.Fill;
+            this.chk_Distrocalibcheck.Name = "chk_Distrocalibcheck";
+            this.chk_Distrocalibcheck.Text = "畸变校正模块";
+            this.chk_Distrocalibcheck.CheckedChanged += new System.EventHandler(this.chk_Distrocalibcheck_CheckedChanged);
+            this.tbx_Distorcalibmodel.Dock = DockStyle.Fill;
+            this.tbx_Distorcalibmodel.Name = "tbx_Distorcalibmodel";
+            this.tbx_Distorcalibmodel.TextChanged += new System.EventHandler(this.tbx_Distorcalibmodel_TextChanged);
+            this.hWindow_Final1.Dock = DockStyle.Fill;
             this.hWindow_Final1.Name = "hWindow_Final1";
-            this.hWindow_Final1.Size = new System.Drawing.Size(480, 400);
-            // 
-            // UI_CamerBase
-            // 
-            this.ClientSize = new System.Drawing.Size(822, 424);
-            this.Controls.Add(this.tbx_imagePath);
-            this.Controls.Add(this.tbx_imageDirectoryPath);
-            this.Controls.Add(this.lbl_imageName);
-            this.Controls.Add(this.lbl_imageNum);
+            this.ClientSize = new System.Drawing.Size(900, 620);
             this.Controls.Add(this.hWindow_Final1);
+            this.Controls.Add(this.tlp_settings);
             this.Name = "UI_CamerBase";
             this.Text = "采集图像";
+            ((ISupportInitialize)(this.nud_ExposureTime)).EndInit();
+            ((ISupportInitialize)(this.nud_GainTime)).EndInit();
+            ((ISupportInitialize)(this.nud_numImage)).EndInit();
+            ((ISupportInitialize)(this.nud_numTileImage)).EndInit();
+            ((ISupportInitialize)(this.nud_timeout)).EndInit();
+            ((ISupportInitialize)(this.nud_reCaptureNum)).EndInit();
+            ((ISupportInitialize)(this.nud_ImgPhi)).EndInit();
+            this.tlp_settings.ResumeLayout(false);
+            this.tlp_settings.PerformLayout();
             this.ResumeLayout(false);
             this.PerformLayout();
         }
 
-        internal System.Windows.Forms.TextBox tbx_imagePath;
-        internal System.Windows.Forms.TextBox tbx_imageDirectoryPath;
-        internal System.Windows.Forms.Label lbl_imageName;
-        internal System.Windows.Forms.Label lbl_imageNum;
+        private TableLayoutPanel tlp_settings;
+        private Button btn_selectImage;
+        internal TextBox tbx_imagePath;
+        private Button btn_selectDirectory;
+        internal TextBox tbx_imageDirectoryPath;
+        private Button btn_last;
+        private Button btn_next;
+        internal Label lbl_imageName;
+        internal Label lbl_imageNum;
+        private CheckBox chk_RGBToGray;
+        private Button btn_run;
+        private Label lbl_imageSourceMode;
+        private ComboBox cmb_imageSourceMode;
+        private Label lbl_DeviceName;
+        private ComboBox cmb_DeviceName;
+        private CheckBox chk_AutoCamer;
+        private CheckBox chk_Usumodeldata;
+        private Label lbl_ExposureTime;
+        private NumericUpDown nud_ExposureTime;
+        private Label lbl_GainTime;
+        private NumericUpDown nud_GainTime;
+        private CheckBox chk_SaveImage;
+        private TextBox tbx_imageSavePath;
+        private Label lbl_Beforimgstr;
+        private TextBox tbx_Beforimgstr;
+        private Label lbl_Lastimgstr;
+        private TextBox tbx_Lastimgstr;
+        private Label lbl_rotaimg;
+        private ComboBox cmb_rotaimg;
+        private CheckBox chk_bTileImage;
+        private Label lbl_numImage;
+        private NumericUpDown nud_numImage;
+        private Label lbl_numTileImage;
+        private NumericUpDown nud_numTileImage;
+        private CheckBox chk_bReCapture;
+        private Label lbl_timeout;
+        private NumericUpDown nud_timeout;
+        private Label lbl_reCaptureNum;
+        private NumericUpDown nud_reCaptureNum;
+        private CheckBox chk_checkImgphi;
+        private NumericUpDown nud_ImgPhi;
+        private CheckBox chk_Distrocalibcheck;
+        private TextBox tbx_Distorcalibmodel;
         internal QT.VisionWindow.HWindow_Final hWindow_Final1;
     }
 }

@@ -39,6 +39,22 @@ namespace Tests
             return tool;
         }
 
+        private static void SelectJob(CamerBasedll tool)
+        {
+            UI_Tool.M_instance.jobView.SelectedNode = UI_Tool.M_instance.jobView.Nodes.Add(tool.jobName);
+        }
+
+        private class CountingTool : ToolBase
+        {
+            public int runs;
+
+            public override bool ExeModule()
+            {
+                runs++;
+                return true;
+            }
+        }
+
         /// <summary>The only camera the host lists: "Cam1", on this test's folder.</summary>
         private CamerBase Camera()
         {
@@ -216,6 +232,64 @@ namespace Tests
             {
                 File.Delete(json);
             }
+        }
+    
+        [Fact]
+        public void PublishedImageIsRotatedAndTheDistortionToolRuns()
+        {
+            CamerBasedll tool = ToolInJob(ImageSourceMode.图片模式);
+            tool.imagePath = MakeImage("one.png");
+            tool.checkImgphi = true;
+            tool.ImgPhi = 90;
+            tool.Distrocalibcheck = true;
+            tool.Distorcalibmodel = "畸变校正";
+            CountingTool calibration = new CountingTool();
+            calibration.ModuleParam = new ModuleParam { ModuleName = "畸变校正", IsUse = true };
+            tool.GetJoeName().L_toolList.Add(calibration);
+            SelectJob(tool);
+            Assert.True(tool.ExeModule());
+            Assert.Equal((48, 64), Size(tool.HImage));
+            Assert.Equal(64, tool.Outputs["图像宽度"]);
+            Assert.Equal(1, calibration.runs);
+        }
+
+        [Fact]
+        public void StepsThroughTheListedImagesBothWays()
+        {
+            CamerBasedll tool = ToolInJob(ImageSourceMode.文件夹模式);
+            tool.L_imageFiles.AddRange(new[] { MakeImage("a.png"), MakeImage("b.png"), MakeImage("c.png") });
+            Operatetool operatetool = new Operatetool();
+            operatetool.nextpart(tool);
+            Assert.Equal("b.png", UI_CamerBase.Instance.lbl_imageName.Text);
+            operatetool.nextpart(tool);
+            operatetool.nextpart(tool);
+            Assert.Equal(0, tool.currentImageIndex);
+            operatetool.lastpart(tool);
+            Assert.Equal(2, tool.currentImageIndex);
+            Assert.Equal("c.png", UI_CamerBase.Instance.lbl_imageName.Text);
+        }
+
+        [Fact]
+        public void RunShowsInTheFormWhileItIsOpenElseInTheMainWindow()
+        {
+            CamerBasedll tool = ToolInJob(ImageSourceMode.图片模式);
+            tool.imagePath = MakeImage("one.png");
+            SelectJob(tool);
+            UI_CamerBase.Instance.SetTool(tool);
+            UI_CamerBase.Instance.Show();
+            try
+            {
+                Assert.True(tool.ExeModule());
+                Assert.NotNull(UI_CamerBase.Instance.hWindow_Final1.Shown);
+            }
+            finally
+            {
+                UI_CamerBase.Instance.Close();
+            }
+            Solution.starfrom = true;
+            ToolBase.MainImageWindow.hwc_imageWindow.ClearWindow();
+            Assert.True(tool.ExeModule());
+            Assert.NotNull(ToolBase.MainImageWindow.hwc_imageWindow.Shown);
         }
     }
 }
