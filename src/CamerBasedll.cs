@@ -466,7 +466,8 @@ namespace ZenviNo
 		internal void OnDeserializedMethod(StreamingContext context)
 		{
 			// Fields marked [NonSerialized] come back null after deserialization, so every cache
-			// and lock is rebuilt here before any method uses them.
+			// and lock is rebuilt here before any method uses them; the static evlock is shared by
+			// all instances and is kept.
 			imageCache = new List<HImage>();
 			imageDic = new Dictionary<string, HImage>();
 			MaxQueueSize = 0;
@@ -474,7 +475,7 @@ namespace ZenviNo
 			imageCacheLock = new object();
 			indexLock = new object();
 			lockread = new object();
-			evlock = new object();
+			evlock = evlock ?? new object();
 			templist = new List<HImage>();
 			// Values of zero loaded from older serialized data are replaced with working defaults,
 			// so the retry loop still gets a limit and a timeout.
@@ -750,9 +751,13 @@ namespace ZenviNo
 								{
 									try
 									{
-										// This wait has no timeout. With an empty buffer, the call
-										// blocks until the device signals eventWait.
-										m_AcqDevice.eventWait.WaitOne();
+										// With an empty buffer, the call waits up to 3000 ms for the
+										// device to signal eventWait, then gives up.
+										if (!m_AcqDevice.eventWait.WaitOne(3000))
+										{
+											Solution._logger.LogInformation("采集时间超过3000ms");
+											return false;
+										}
 										if (m_AcqDevice.Listimg.Count > 0)
 										{
 											if (!bTileImage)
@@ -814,7 +819,7 @@ namespace ZenviNo
 										}
 										else
 										{
-											image = m_AcqDevice.m_Image;
+											image = m_AcqDevice.m_Image?.Clone();
 											if (SaveImage && Saveimg && image != null)
 											{
 												HImage hImage3 = image.Clone();
@@ -901,7 +906,7 @@ namespace ZenviNo
 							return false;
 						}
 						Log.SaveOperaLog("流程 [" + jobName + "] 结束拍照", "计时");
-						image = m_AcqDevice.m_Image;
+						image = m_AcqDevice.m_Image?.Clone();
 						Solution._logger.LogInformation("工具采集完成");
 						if (m_AcqDevice.Listimg.Count > 0)
 						{
@@ -944,7 +949,7 @@ namespace ZenviNo
 						}
 						break;
 					}
-					if (m_AcqDevice.m_Imagegray != null && !m_AcqDevice.m_Imagegray.IsInitialized())
+					if (m_AcqDevice.m_Imagegray != null && m_AcqDevice.m_Imagegray.IsInitialized())
 					{
 						AddOutPutParam("灰度图像", DataType.Hobject.ToString(), m_AcqDevice.m_Imagegray);
 					}
@@ -962,7 +967,7 @@ namespace ZenviNo
 							if (Distrocalibcheck)
 							{
 								HImage.Distorcalibmodel = Distorcalibmodel;
-								Cthread cthread = Cthread.FindJobByName(UI_Tool.M_instance.jobView.SelectedNode.Text);
+								Cthread cthread = GetJoeName();
 								foreach (ToolBase toolList in cthread.L_toolList)
 								{
 									if (toolList.ModuleParam.ModuleName == Distorcalibmodel && toolList.ModuleParam.IsUse)
@@ -1015,7 +1020,7 @@ namespace ZenviNo
 									if (Distrocalibcheck)
 									{
 										HImage.Distorcalibmodel = Distorcalibmodel;
-										Cthread cthread2 = Cthread.FindJobByName(UI_Tool.M_instance.jobView.SelectedNode.Text);
+										Cthread cthread2 = GetJoeName();
 										foreach (ToolBase toolList2 in cthread2.L_toolList)
 										{
 											if (toolList2.ModuleParam.ModuleName == Distorcalibmodel && toolList2.ModuleParam.IsUse)
@@ -1150,7 +1155,7 @@ namespace ZenviNo
 									if (Distrocalibcheck)
 									{
 										HImage.Distorcalibmodel = Distorcalibmodel;
-										Cthread cthread3 = Cthread.FindJobByName(UI_Tool.M_instance.jobView.SelectedNode.Text);
+										Cthread cthread3 = GetJoeName();
 										foreach (ToolBase toolList3 in cthread3.L_toolList)
 										{
 											if (toolList3.ModuleParam.ModuleName == Distorcalibmodel && toolList3.ModuleParam.IsUse)

@@ -70,11 +70,11 @@ namespace ZenviNo
                             MyImage.Format = Format.Gray16;
                         }
                     }
-                    catch
+                    catch (Exception e)
                     {
-                        // A failed read or conversion ends silently with no log entry, yet the
-                        // path field and text box were already updated above, so they can name a
-                        // file that is not displayed.
+                        // A failed read or conversion is logged; the path field and text box were
+                        // already updated above, so they name the file that could not be shown.
+                        Log.SaveError(e);
                         return;
                     }
                     
@@ -146,11 +146,12 @@ namespace ZenviNo
                                 MyImage.Format = Format.Gray16;
                             }
                         }
-                        catch
+                        catch (Exception e)
                         {
-                            // As in the other methods, a failed read of the first file returns
-                            // without logging, after the folder path, list and path text box have
+                            // As in the other methods, a failed read of the first file is logged
+                            // and returns, after the folder path, list and path text box have
                             // already been updated.
+                            Log.SaveError(e);
                             return;
                         }
                         // The index and name are set only after the first image loads, so they
@@ -181,7 +182,7 @@ namespace ZenviNo
 
                 // Stepping past the last file wraps to the first: with 5 files, index 4 becomes 0.
                 // If the list is empty, Count-1 is -1, the index becomes 0, and reading element 0
-                // throws, which the inner catch swallows before any label changes.
+                // throws, which the inner catch logs before any label changes.
                 camerbased.currentImageIndex = camerbased.currentImageIndex + 1;
                 if (camerbased.currentImageIndex > camerbased.L_imageFiles.Count-1)
                 {
@@ -190,8 +191,8 @@ namespace ZenviNo
                 try
                 {
                     // The index is already stored before this read, so if the file fails to load,
-                    // the stored index points at the failed file while the name label still shows
-                    // the previous one.
+                    // the failure is logged, the stored index points at the failed file and the name
+                    // label still shows the previous one.
                     HOperatorSet.ReadImage(out Image1, camerbased.L_imageFiles[camerbased.currentImageIndex]);
 
                     if (RGBToGray)
@@ -213,8 +214,9 @@ namespace ZenviNo
                         MyImage.Format = Format.Gray16;
                     }
                 }
-                catch
+                catch (Exception e)
                 {
+                    Log.SaveError(e);
                     return;
                 }
                
@@ -241,7 +243,7 @@ namespace ZenviNo
 
                 // Stepping before the first file wraps to the last: with 5 files, index 0 becomes
                 // 4. With an empty list the index becomes -1, and the read throws into the inner
-                // catch.
+                // catch, which logs it.
                 camerbased.currentImageIndex = camerbased.currentImageIndex - 1;
                 if (camerbased.currentImageIndex < 0)
                     camerbased.currentImageIndex = camerbased.L_imageFiles.Count - 1;
@@ -268,8 +270,9 @@ namespace ZenviNo
                         MyImage.Format = Format.Gray16;
                     }
                 }
-                catch
+                catch (Exception e)
                 {
+                    Log.SaveError(e);
                     return;
                 }
                 camerbased.currentImageName = Path.GetFileName(camerbased.L_imageFiles[camerbased.currentImageIndex]);

@@ -1,8 +1,10 @@
 using System;
+using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
+using System.Threading.Tasks;
 using HalconDotNet;
 using Kintai.VisionCore;
 using VisionApplication;
@@ -129,17 +131,20 @@ namespace Tests
         [Fact]
         public void TriggeredCameraPublishesItsFrame()
         {
-            MakeImage("frame.png", 40, 30);
-            Camera();
+            CamerBase camera = Camera();
+            camera.m_Imagegray = new HImage();
+            camera.m_Imagegray.ReadImage(MakeImage("frame.png", 40, 30));
             CamerBasedll tool = ToolInJob(ImageSourceMode.相机模式);
             tool.AutoCamer = true;
             tool.DeviceName = "Cam1";
             Assert.True(tool.ExeModule());
             Assert.Equal(1, tool.m_AcqDevice._TrigerMode);
             Assert.Equal((40, 30), Size(tool.HImage));
+            Assert.Same(camera.m_Imagegray, tool.Outputs["灰度图像"]);
 
             tool.DeviceName = "Cam2";
             Assert.Contains("未连接相机", Console(() => Assert.False(tool.ExeModule())));
+            Assert.True(camera.m_Image.IsInitialized());
         }
 
         [Fact]
@@ -159,6 +164,14 @@ namespace Tests
             Assert.Equal(0, tool.m_AcqDevice._TrigerMode);
             Assert.Equal((128, 48), Size(tool.HImage));
             Assert.Equal(1, flystatic);
+
+            // The camera's frames are held back, so none arrives.
+            lock (tool.m_AcqDevice.Listimg)
+            {
+                Task<bool> run = Task.Run(() => tool.ExeModule());
+                Assert.True(run.Wait(10000));
+                Assert.False(run.Result);
+            }
         }
 
         [Fact]
@@ -192,6 +205,18 @@ namespace Tests
 
             tool.MaxQueue = 3;
             Assert.Contains(tool.jobName + "丢图", Console(() => tool.ClearQueue()));
+
+            // A write that takes longer than five seconds is still reported.
+            string slow = Path.Combine(tool.imageSavePath, "a0b.jpg");
+            File.Delete(slow);
+            Process.Start("mkfifo", slow).WaitForExit();
+            answered.Reset();
+            tool.MaxQueue = 1;
+            Assert.True(tool.ExeModule());
+            Assert.False(answered.WaitOne(6000));
+            using (FileStream reader = new FileStream(slow, FileMode.Open, FileAccess.Read))
+                reader.CopyTo(Stream.Null);
+            Assert.True(answered.WaitOne(5000));
         }
 
         [Fact]
@@ -246,7 +271,7 @@ namespace Tests
             CountingTool calibration = new CountingTool();
             calibration.ModuleParam = new ModuleParam { ModuleName = "畸变校正", IsUse = true };
             tool.GetJoeName().L_toolList.Add(calibration);
-            SelectJob(tool);
+            SelectJob(ToolInJob(ImageSourceMode.图片模式));
             Assert.True(tool.ExeModule());
             Assert.Equal((48, 64), Size(tool.HImage));
             Assert.Equal(64, tool.Outputs["图像宽度"]);
