@@ -206,11 +206,11 @@ namespace ZenviNo
 				// always removed in full.
 				if (fileNameWithoutExtension.StartsWith(Beforimgstr) && fileNameWithoutExtension.EndsWith(Lastimgstr))
 				{
-					int num = 0;
+					int attempt = 0;
 					// Each file gets up to retryCount delete attempts. Only an IOException, such
 					// as a file that is still open, waits delayMilliseconds before the next try;
 					// there is no sleep after the last attempt.
-					while (num < retryCount)
+					while (attempt < retryCount)
 					{
 						try
 						{
@@ -224,43 +224,43 @@ namespace ZenviNo
 						catch (IOException)
 						{
 							Console.WriteLine("File is being used by another process: " + fileInfo.FullName);
-							if (num < retryCount - 1)
+							if (attempt < retryCount - 1)
 							{
 								Thread.Sleep(delayMilliseconds);
 							}
 						}
-						num++;
+						attempt++;
 					}
 				}
 			}
 			DirectoryInfo[] directories = directoryInfo.GetDirectories();
-			foreach (DirectoryInfo directoryInfo2 in directories)
+			foreach (DirectoryInfo subDirectory in directories)
 			{
-				int num2 = 0;
-				while (num2 < retryCount)
+				int attempt = 0;
+				while (attempt < retryCount)
 				{
 					try
 					{
-						directoryInfo2.Delete(recursive: true);
+						subDirectory.Delete(recursive: true);
 						break;
 					}
 					catch (UnauthorizedAccessException)
 					{
-						Console.WriteLine("No permission to delete directory: " + directoryInfo2.FullName);
+						Console.WriteLine("No permission to delete directory: " + subDirectory.FullName);
 					}
 					catch (DirectoryNotFoundException)
 					{
-						Console.WriteLine("Directory not found: " + directoryInfo2.FullName);
+						Console.WriteLine("Directory not found: " + subDirectory.FullName);
 					}
 					catch (IOException)
 					{
-						Console.WriteLine("Directory is being used by another process: " + directoryInfo2.FullName);
-						if (num2 < retryCount - 1)
+						Console.WriteLine("Directory is being used by another process: " + subDirectory.FullName);
+						if (attempt < retryCount - 1)
 						{
 							Thread.Sleep(delayMilliseconds);
 						}
 					}
-					num2++;
+					attempt++;
 				}
 			}
 		}
@@ -280,14 +280,14 @@ namespace ZenviNo
 					// The dictionary is cleared before it is refilled, so a batch overwrites files
 					// with the same index from the previous batch rather than adding new ones.
 					imageDic.Clear();
-					int num = 0;
+					int index = 0;
 					lock (queueLock)
 					{
 						foreach (HImage item in imageCache.Take(imageCache.Count))
 						{
-							fileName = imageSavePath + "\\" + Beforimgstr + num + Lastimgstr + ".jpg";
+							fileName = imageSavePath + "\\" + Beforimgstr + index + Lastimgstr + ".jpg";
 							imageDic.Add(fileName, item);
-							num++;
+							index++;
 						}
 					}
 					MaxQueueSize = 0;
@@ -310,35 +310,33 @@ namespace ZenviNo
 				Console.WriteLine("Specified directory does not exist: " + path);
 				return;
 			}
-			string[] files = Directory.GetFiles(path);
-			int num = 0;
-			string[] array = files;
-			foreach (string path2 in array)
+			int count = 0;
+			foreach (string file in Directory.GetFiles(path))
 			{
-				string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(path2);
+				string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(file);
 				if (fileNameWithoutExtension.StartsWith(Beforimgstr) && fileNameWithoutExtension.EndsWith(Lastimgstr))
 				{
-					num++;
+					count++;
 				}
 			}
 			// The files counted here match the prefix and suffix of the current batch names. Fewer
 			// files than MaxQueue are reported on screen as lost images; more files are only
 			// logged.
-			if (num < MaxQueue)
+			if (count < MaxQueue)
 			{
 				UI_Out.M_instance.Output(jobName + "丢图", Color.Red);
-				Log.SaveOperaLog("流程名称：" + jobName + " 数量： " + num, "缺图");
+				Log.SaveOperaLog("流程名称：" + jobName + " 数量： " + count, "缺图");
 			}
-			else if (num > MaxQueue)
+			else if (count > MaxQueue)
 			{
-				Log.SaveOperaLog("流程名称：" + jobName + " 数量： " + num, "多图");
+				Log.SaveOperaLog("流程名称：" + jobName + " 数量： " + count, "多图");
 			}
-			Console.WriteLine("Number of files starting with 'pei': " + num);
+			Console.WriteLine("Number of files starting with 'pei': " + count);
 		}
 
 		private void SaveImg()
 		{
-			int num = 0;
+			int count = 0;
 			try
 			{
 				try
@@ -350,9 +348,9 @@ namespace ZenviNo
 						foreach (KeyValuePair<string, HImage> item in imageDic)
 						{
 							item.Value.WriteImage("jpg", 0, item.Key);
-							num++;
+							count++;
 						}
-						if (num >= MaxQueue)
+						if (count >= MaxQueue)
 						{
 							Project.SaveImg?.Invoke(base.ModuleParam.ProjectID, true);
 						}
@@ -365,7 +363,7 @@ namespace ZenviNo
 					{
 						UI_Out.M_instance.Output("保存失败", Color.Red);
 						Log.SaveError(ex);
-						if (num >= MaxQueue)
+						if (count >= MaxQueue)
 						{
 							Project.SaveImg?.Invoke(base.ModuleParam.ProjectID, true);
 						}
@@ -379,7 +377,7 @@ namespace ZenviNo
 				{
 					UI_Out.M_instance.Output("保存失败", Color.Red);
 					Log.SaveError(exception);
-					if (num >= MaxQueue)
+					if (count >= MaxQueue)
 					{
 						Project.SaveImg?.Invoke(base.ModuleParam.ProjectID, true);
 					}
@@ -452,10 +450,10 @@ namespace ZenviNo
 					});
 				}
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
 				UI_Out.M_instance.Output("保存失败", Color.Red);
-				Log.SaveError(ex2);
+				Log.SaveError(ex);
 			}
 			finally
 			{
@@ -504,11 +502,11 @@ namespace ZenviNo
 				// camlist is read as pairs of "projectID,cameraName". An odd entry count, or a
 				// project ID that is missing from the pairs, throws; the empty catch then swallows
 				// it and DeviceName stays as it was.
-				string[] array = camlist.Split(',');
-				for (int i = 0; i < array.Length; i += 2)
+				string[] entries = camlist.Split(',');
+				for (int i = 0; i < entries.Length; i += 2)
 				{
-					int key = int.Parse(array[i]);
-					string value = array[i + 1];
+					int key = int.Parse(entries[i]);
+					string value = entries[i + 1];
 					if (dict.ContainsKey(key))
 					{
 						dict[key] = value;
@@ -632,7 +630,7 @@ namespace ZenviNo
 						m_AcqDevice.SetTriggerMode(TRIGGER_MODE.OFF);
 					}
 					Stopwatch stopwatch = new Stopwatch();
-					int num2 = 0;
+					int retries = 0;
 					// The loop runs once per capture attempt. It repeats only when retry is
 					// enabled and the capture took at least timeout ms; after reCaptureNum retries
 					// it gives up and returns false.
@@ -704,34 +702,34 @@ namespace ZenviNo
 												}
 												try
 												{
-													HImage hImage = templist[i].Clone();
+													HImage imageToSave = templist[i].Clone();
 													if (rotaimg != 0)
 													{
 														switch (rotaimg)
 														{
 														case IMG_Rotate.不旋转:
-															hImage = hImage.Clone();
+															imageToSave = imageToSave.Clone();
 															break;
 														case IMG_Rotate.顺时针90度:
-															hImage = hImage.RotateImage(-90.0, "nearest_neighbor");
+															imageToSave = imageToSave.RotateImage(-90.0, "nearest_neighbor");
 															break;
 														case IMG_Rotate.逆时针90度:
-															hImage = hImage.RotateImage(90.0, "nearest_neighbor");
+															imageToSave = imageToSave.RotateImage(90.0, "nearest_neighbor");
 															break;
 														case IMG_Rotate.旋转180度:
-															hImage = hImage.RotateImage(180.0, "nearest_neighbor");
+															imageToSave = imageToSave.RotateImage(180.0, "nearest_neighbor");
 															break;
 														default:
-															hImage = hImage.Clone();
+															imageToSave = imageToSave.Clone();
 															break;
 														}
 													}
 													indexSize++;
-													EnqueueImageForSavingAsync(hImage, imageSavePath);
+													EnqueueImageForSavingAsync(imageToSave, imageSavePath);
 												}
-												catch (Exception e2)
+												catch (Exception e)
 												{
-													Log.SaveError(e2);
+													Log.SaveError(e);
 												}
 											}
 										}
@@ -767,9 +765,9 @@ namespace ZenviNo
 													templist = new List<HImage>(m_AcqDevice.Listimg.DeepCopy());
 													m_AcqDevice.Listimg.RemoveRange(0, templist.Count);
 												}
-												catch (Exception e3)
+												catch (Exception e)
 												{
-													Log.SaveError(e3);
+													Log.SaveError(e);
 												}
 												if (SaveImage && Saveimg)
 												{
@@ -781,34 +779,34 @@ namespace ZenviNo
 														}
 														try
 														{
-															HImage hImage2 = templist[j].Clone();
+															HImage imageToSave = templist[j].Clone();
 															if (rotaimg != 0)
 															{
 																switch (rotaimg)
 																{
 																case IMG_Rotate.不旋转:
-																	hImage2 = hImage2.Clone();
+																	imageToSave = imageToSave.Clone();
 																	break;
 																case IMG_Rotate.顺时针90度:
-																	hImage2 = hImage2.RotateImage(-90.0, "nearest_neighbor");
+																	imageToSave = imageToSave.RotateImage(-90.0, "nearest_neighbor");
 																	break;
 																case IMG_Rotate.逆时针90度:
-																	hImage2 = hImage2.RotateImage(90.0, "nearest_neighbor");
+																	imageToSave = imageToSave.RotateImage(90.0, "nearest_neighbor");
 																	break;
 																case IMG_Rotate.旋转180度:
-																	hImage2 = hImage2.RotateImage(180.0, "nearest_neighbor");
+																	imageToSave = imageToSave.RotateImage(180.0, "nearest_neighbor");
 																	break;
 																default:
-																	hImage2 = hImage2.Clone();
+																	imageToSave = imageToSave.Clone();
 																	break;
 																}
 															}
 															indexSize++;
-															EnqueueImageForSavingAsync(hImage2, imageSavePath);
+															EnqueueImageForSavingAsync(imageToSave, imageSavePath);
 														}
-														catch (Exception e4)
+														catch (Exception e)
 														{
-															Log.SaveError(e4);
+															Log.SaveError(e);
 														}
 													}
 												}
@@ -822,36 +820,36 @@ namespace ZenviNo
 											image = m_AcqDevice.m_Image?.Clone();
 											if (SaveImage && Saveimg && image != null)
 											{
-												HImage hImage3 = image.Clone();
+												HImage imageToSave = image.Clone();
 												if (rotaimg != 0)
 												{
 													switch (rotaimg)
 													{
 													case IMG_Rotate.不旋转:
-														hImage3 = hImage3.Clone();
+														imageToSave = imageToSave.Clone();
 														break;
 													case IMG_Rotate.顺时针90度:
-														hImage3 = hImage3.RotateImage(-90.0, "nearest_neighbor");
+														imageToSave = imageToSave.RotateImage(-90.0, "nearest_neighbor");
 														break;
 													case IMG_Rotate.逆时针90度:
-														hImage3 = hImage3.RotateImage(90.0, "nearest_neighbor");
+														imageToSave = imageToSave.RotateImage(90.0, "nearest_neighbor");
 														break;
 													case IMG_Rotate.旋转180度:
-														hImage3 = hImage3.RotateImage(180.0, "nearest_neighbor");
+														imageToSave = imageToSave.RotateImage(180.0, "nearest_neighbor");
 														break;
 													default:
-														hImage3 = hImage3.Clone();
+														imageToSave = imageToSave.Clone();
 														break;
 													}
 												}
 												indexSize++;
-												EnqueueImageForSavingAsync(hImage3, imageSavePath);
+												EnqueueImageForSavingAsync(imageToSave, imageSavePath);
 											}
 										}
 									}
-									catch (Exception exception2)
+									catch (Exception exception)
 									{
-										Log.SaveError(exception2);
+										Log.SaveError(exception);
 										UI_Out.M_instance.Output("2取图异常！", Color.Red);
 										return false;
 									}
@@ -889,13 +887,13 @@ namespace ZenviNo
 						stopwatch.Stop();
 						if (stopwatch.ElapsedMilliseconds >= timeout && bReCapture)
 						{
-							Solution._logger.LogInformation($"采集时间为{stopwatch.ElapsedMilliseconds}ms,超时,当前次数:{num2 + 1}");
-							if (num2 >= reCaptureNum)
+							Solution._logger.LogInformation($"采集时间为{stopwatch.ElapsedMilliseconds}ms,超时,当前次数:{retries + 1}");
+							if (retries >= reCaptureNum)
 							{
 								Solution._logger.LogInformation("采集时间超时,且连续超时次数已达到设定值");
 								return false;
 							}
-							num2++;
+							retries++;
 							continue;
 						}
 						// The wait above is capped at 3000 ms, so an elapsed time of 2900 ms or
@@ -918,30 +916,30 @@ namespace ZenviNo
 								{
 									if (m_AcqDevice.Listimg[i] != null)
 									{
-										HImage hImage4 = m_AcqDevice.Listimg[i].Clone();
+										HImage imageToSave = m_AcqDevice.Listimg[i].Clone();
 										if (rotaimg != 0)
 										{
 											switch (rotaimg)
 											{
 											case IMG_Rotate.不旋转:
-												hImage4 = hImage4.Clone();
+												imageToSave = imageToSave.Clone();
 												break;
 											case IMG_Rotate.顺时针90度:
-												hImage4 = hImage4.RotateImage(-90.0, "nearest_neighbor");
+												imageToSave = imageToSave.RotateImage(-90.0, "nearest_neighbor");
 												break;
 											case IMG_Rotate.逆时针90度:
-												hImage4 = hImage4.RotateImage(90.0, "nearest_neighbor");
+												imageToSave = imageToSave.RotateImage(90.0, "nearest_neighbor");
 												break;
 											case IMG_Rotate.旋转180度:
-												hImage4 = hImage4.RotateImage(180.0, "nearest_neighbor");
+												imageToSave = imageToSave.RotateImage(180.0, "nearest_neighbor");
 												break;
 											default:
-												hImage4 = hImage4.Clone();
+												imageToSave = imageToSave.Clone();
 												break;
 											}
 										}
 										indexSize++;
-										EnqueueImageForSavingAsync(hImage4, imageSavePath);
+										EnqueueImageForSavingAsync(imageToSave, imageSavePath);
 									}
 								}
 							}
@@ -968,11 +966,11 @@ namespace ZenviNo
 							{
 								HImage.Distorcalibmodel = Distorcalibmodel;
 								Cthread cthread = GetJoeName();
-								foreach (ToolBase toolList in cthread.L_toolList)
+								foreach (ToolBase tool in cthread.L_toolList)
 								{
-									if (toolList.ModuleParam.ModuleName == Distorcalibmodel && toolList.ModuleParam.IsUse)
+									if (tool.ModuleParam.ModuleName == Distorcalibmodel && tool.ModuleParam.IsUse)
 									{
-										toolList.ExeModule();
+										tool.ExeModule();
 									}
 								}
 							}
@@ -982,9 +980,9 @@ namespace ZenviNo
 							HImage = null;
 						}
 					}
-					catch (Exception e5)
+					catch (Exception e)
 					{
-						Log.SaveError(e5);
+						Log.SaveError(e);
 						switch (Machine.language)
 						{
 						case Language.English:
@@ -1020,26 +1018,26 @@ namespace ZenviNo
 									if (Distrocalibcheck)
 									{
 										HImage.Distorcalibmodel = Distorcalibmodel;
-										Cthread cthread2 = GetJoeName();
-										foreach (ToolBase toolList2 in cthread2.L_toolList)
+										Cthread cthread = GetJoeName();
+										foreach (ToolBase tool in cthread.L_toolList)
 										{
-											if (toolList2.ModuleParam.ModuleName == Distorcalibmodel && toolList2.ModuleParam.IsUse)
+											if (tool.ModuleParam.ModuleName == Distorcalibmodel && tool.ModuleParam.IsUse)
 											{
-												toolList2.ExeModule();
+												tool.ExeModule();
 											}
 										}
 									}
-									HTuple imageType2 = image.GetImageType();
-									HImage.Format = (((string)imageType2 == "byte") ? Format.Mono8 : Format.Unknown);
+									HTuple imageType = image.GetImageType();
+									HImage.Format = (((string)imageType == "byte") ? Format.Mono8 : Format.Unknown);
 								}
 								else
 								{
 									HImage = null;
 								}
 							}
-							catch (Exception e6)
+							catch (Exception e)
 							{
-								Log.SaveError(e6);
+								Log.SaveError(e);
 								switch (Machine.language)
 								{
 								case Language.English:
@@ -1052,9 +1050,9 @@ namespace ZenviNo
 							}
 						}
 					}
-					catch (Exception e7)
+					catch (Exception e)
 					{
-						Log.SaveError(e7);
+						Log.SaveError(e);
 						switch (Machine.language)
 						{
 						case Language.English:
@@ -1069,8 +1067,8 @@ namespace ZenviNo
 					break;
 				case ImageSourceMode.文件夹模式:
 				{
-					HImage hImage5 = new HImage();
-					int num = 0;
+					HImage imagesToTile = new HImage();
+					int readCount = 0;
 					while (true)
 					{
 						if (imageDirectoryPath == string.Empty)
@@ -1155,17 +1153,17 @@ namespace ZenviNo
 									if (Distrocalibcheck)
 									{
 										HImage.Distorcalibmodel = Distorcalibmodel;
-										Cthread cthread3 = GetJoeName();
-										foreach (ToolBase toolList3 in cthread3.L_toolList)
+										Cthread cthread = GetJoeName();
+										foreach (ToolBase tool in cthread.L_toolList)
 										{
-											if (toolList3.ModuleParam.ModuleName == Distorcalibmodel && toolList3.ModuleParam.IsUse)
+											if (tool.ModuleParam.ModuleName == Distorcalibmodel && tool.ModuleParam.IsUse)
 											{
-												toolList3.ExeModule();
+												tool.ExeModule();
 											}
 										}
 									}
-									HTuple imageType3 = image.GetImageType();
-									HImage.Format = (((string)imageType3 == "byte") ? Format.Mono8 : Format.Unknown);
+									HTuple imageType = image.GetImageType();
+									HImage.Format = (((string)imageType == "byte") ? Format.Mono8 : Format.Unknown);
 								}
 								else
 								{
@@ -1189,22 +1187,22 @@ namespace ZenviNo
 						}
 						// When tiling, the loop reads numImage consecutive files, one per pass,
 						// and tiles them the same way the camera frames are tiled.
-						num++;
+						readCount++;
 						if (bTileImage)
 						{
-							if (num == 1)
+							if (readCount == 1)
 							{
-								hImage5 = HImage.Clone();
+								imagesToTile = HImage.Clone();
 							}
 							else
 							{
-								hImage5 = hImage5.ConcatObj(HImage);
+								imagesToTile = imagesToTile.ConcatObj(HImage);
 							}
-							if (num < numImage)
+							if (readCount < numImage)
 							{
 								continue;
 							}
-							HImage = HImageEX.Instance(hImage5.TileImages(numTileImage, "horizontal"));
+							HImage = HImageEX.Instance(imagesToTile.TileImages(numTileImage, "horizontal"));
 						}
 						break;
 					}
