@@ -197,8 +197,7 @@ namespace ZenviNo
 				return;
 			}
 			DirectoryInfo directoryInfo = new DirectoryInfo(path);
-			FileInfo[] files = directoryInfo.GetFiles();
-			foreach (FileInfo fileInfo in files)
+			foreach (FileInfo fileInfo in directoryInfo.GetFiles())
 			{
 				string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(fileInfo.FullName);
 				// Only files whose names carry the current Beforimgstr prefix and Lastimgstr
@@ -233,8 +232,7 @@ namespace ZenviNo
 					}
 				}
 			}
-			DirectoryInfo[] directories = directoryInfo.GetDirectories();
-			foreach (DirectoryInfo subDirectory in directories)
+			foreach (DirectoryInfo subDirectory in directoryInfo.GetDirectories())
 			{
 				int attempt = 0;
 				while (attempt < retryCount)
@@ -339,44 +337,28 @@ namespace ZenviNo
 			int count = 0;
 			try
 			{
+				SaveStatice = true;
+				imageCache.Clear();
 				try
 				{
-					SaveStatice = true;
-					imageCache.Clear();
-					try
+					foreach (KeyValuePair<string, HImage> item in imageDic)
 					{
-						foreach (KeyValuePair<string, HImage> item in imageDic)
-						{
-							item.Value.WriteImage("jpg", 0, item.Key);
-							count++;
-						}
-						if (count >= MaxQueue)
-						{
-							Project.SaveImg?.Invoke(base.ModuleParam.ProjectID, true);
-						}
-						else
-						{
-							Project.SaveImg?.Invoke(base.ModuleParam.ProjectID, false);
-						}
+						item.Value.WriteImage("jpg", 0, item.Key);
+						count++;
 					}
-					catch (Exception ex)
+					if (count >= MaxQueue)
 					{
-						UI_Out.M_instance.Output("保存失败", Color.Red);
-						Log.SaveError(ex);
-						if (count >= MaxQueue)
-						{
-							Project.SaveImg?.Invoke(base.ModuleParam.ProjectID, true);
-						}
-						else
-						{
-							Project.SaveImg?.Invoke(base.ModuleParam.ProjectID, false);
-						}
+						Project.SaveImg?.Invoke(base.ModuleParam.ProjectID, true);
+					}
+					else
+					{
+						Project.SaveImg?.Invoke(base.ModuleParam.ProjectID, false);
 					}
 				}
-				catch (Exception exception)
+				catch (Exception ex)
 				{
 					UI_Out.M_instance.Output("保存失败", Color.Red);
-					Log.SaveError(exception);
+					Log.SaveError(ex);
 					if (count >= MaxQueue)
 					{
 						Project.SaveImg?.Invoke(base.ModuleParam.ProjectID, true);
@@ -387,8 +369,18 @@ namespace ZenviNo
 					}
 				}
 			}
-			finally
+			catch (Exception exception)
 			{
+				UI_Out.M_instance.Output("保存失败", Color.Red);
+				Log.SaveError(exception);
+				if (count >= MaxQueue)
+				{
+					Project.SaveImg?.Invoke(base.ModuleParam.ProjectID, true);
+				}
+				else
+				{
+					Project.SaveImg?.Invoke(base.ModuleParam.ProjectID, false);
+				}
 			}
 		}
 
@@ -455,9 +447,6 @@ namespace ZenviNo
 				UI_Out.M_instance.Output("保存失败", Color.Red);
 				Log.SaveError(ex);
 			}
-			finally
-			{
-			}
 		}
 
 		[OnDeserialized]
@@ -490,7 +479,7 @@ namespace ZenviNo
 				MoudelJson moudelJson = new MoudelJson("Moudel.json");
 				string section = "Camlist";
 				Projectname = moudelJson.GetText(section, "projectname");
-				if (!(Projectname == "fenbezo"))
+				if (Projectname != "fenbezo")
 				{
 					return;
 				}
@@ -703,7 +692,7 @@ namespace ZenviNo
 												try
 												{
 													HImage imageToSave = templist[i].Clone();
-													if (rotaimg != 0)
+													if (rotaimg != IMG_Rotate.不旋转)
 													{
 														switch (rotaimg)
 														{
@@ -780,7 +769,7 @@ namespace ZenviNo
 														try
 														{
 															HImage imageToSave = templist[j].Clone();
-															if (rotaimg != 0)
+															if (rotaimg != IMG_Rotate.不旋转)
 															{
 																switch (rotaimg)
 																{
@@ -821,7 +810,7 @@ namespace ZenviNo
 											if (SaveImage && Saveimg && image != null)
 											{
 												HImage imageToSave = image.Clone();
-												if (rotaimg != 0)
+												if (rotaimg != IMG_Rotate.不旋转)
 												{
 													switch (rotaimg)
 													{
@@ -917,7 +906,7 @@ namespace ZenviNo
 									if (m_AcqDevice.Listimg[i] != null)
 									{
 										HImage imageToSave = m_AcqDevice.Listimg[i].Clone();
-										if (rotaimg != 0)
+										if (rotaimg != IMG_Rotate.不旋转)
 										{
 											switch (rotaimg)
 											{
@@ -965,8 +954,7 @@ namespace ZenviNo
 							if (Distrocalibcheck)
 							{
 								HImage.Distorcalibmodel = Distorcalibmodel;
-								Cthread cthread = GetJoeName();
-								foreach (ToolBase tool in cthread.L_toolList)
+								foreach (ToolBase tool in GetJoeName().L_toolList)
 								{
 									if (tool.ModuleParam.ModuleName == Distorcalibmodel && tool.ModuleParam.IsUse)
 									{
@@ -1018,8 +1006,7 @@ namespace ZenviNo
 									if (Distrocalibcheck)
 									{
 										HImage.Distorcalibmodel = Distorcalibmodel;
-										Cthread cthread = GetJoeName();
-										foreach (ToolBase tool in cthread.L_toolList)
+										foreach (ToolBase tool in GetJoeName().L_toolList)
 										{
 											if (tool.ModuleParam.ModuleName == Distorcalibmodel && tool.ModuleParam.IsUse)
 											{
@@ -1149,12 +1136,11 @@ namespace ZenviNo
 								image.ReadImage(L_imageFiles[currentImageIndex]);
 								if (image != null && image.IsInitialized())
 								{
-									HImage = HImageEX.Instance((HObject)image.Clone());
+									HImage = HImageEX.Instance(image.Clone());
 									if (Distrocalibcheck)
 									{
 										HImage.Distorcalibmodel = Distorcalibmodel;
-										Cthread cthread = GetJoeName();
-										foreach (ToolBase tool in cthread.L_toolList)
+										foreach (ToolBase tool in GetJoeName().L_toolList)
 										{
 											if (tool.ModuleParam.ModuleName == Distorcalibmodel && tool.ModuleParam.IsUse)
 											{
@@ -1231,7 +1217,7 @@ namespace ZenviNo
 				// below still come from the unrotated image.
 				if (checkImgphi)
 				{
-					HImage = HImageEX.Instance(((HImage)HImage).RotateImage(ImgPhi, "bilinear"));
+					HImage = HImageEX.Instance(HImage.RotateImage(ImgPhi, "bilinear"));
 				}
 				if (UI_CamerBase.Instance.Visible)
 				{
