@@ -290,9 +290,9 @@ namespace ZenviNo
 					}
 					MaxQueueSize = 0;
 					// The returned task is not awaited, so this method returns while the images
-					// are still being written; only the first part of SaveImageDAsyncl, up to its
+					// are still being written; only the first part of SaveImageAsync, up to its
 					// first await, runs while imageCacheLock is held.
-					SaveImageDAsyncl();
+					SaveImageAsync();
 					// Saveimg is turned off after each full batch; nothing else in this method
 					// turns it back on, so batch saving stops until something outside this method
 					// sets it again.
@@ -301,7 +301,7 @@ namespace ZenviNo
 			}
 		}
 
-		private void CheckDireCtory(string path)
+		private void CheckDirectory(string path)
 		{
 			if (!Directory.Exists(path))
 			{
@@ -384,7 +384,7 @@ namespace ZenviNo
 			}
 		}
 
-		private async Task SaveImageDAsyncl()
+		private async Task SaveImageAsync()
 		{
 			try
 			{
@@ -519,7 +519,7 @@ namespace ZenviNo
 			{
 				Saveimg = false;
 				SaveStatice = false;
-				CheckDireCtory(imageSavePath);
+				CheckDirectory(imageSavePath);
 				MaxQueueSize = 0;
 				imageCache.Clear();
 				imageDic.Clear();
