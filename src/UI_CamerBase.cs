@@ -33,7 +33,7 @@ namespace ZenviNo
         /// </summary>
         public void SetTool(CamerBasedll tool)
         {
-            cmb_DeviceName.Items.AddRange(CamerProject.Instance.AcqDeviceList.Select(c => (object)c.m_CamName).ToArray());
+            cmb_DeviceName.Items.AddRange(CamerProject.Instance.AcqDeviceList.Select(c => c.m_CamName).ToArray());
             camerBase = tool;
             tbx_imagePath.Text = tool.imagePath;
             tbx_imageDirectoryPath.Text = tool.imageDirectoryPath;
