@@ -197,7 +197,8 @@ namespace ZenviNo
 				return;
 			}
 			DirectoryInfo directoryInfo = new DirectoryInfo(path);
-			foreach (FileInfo fileInfo in directoryInfo.GetFiles())
+			FileInfo[] files = directoryInfo.GetFiles();
+			foreach (FileInfo fileInfo in files)
 			{
 				string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(fileInfo.FullName);
 				// Only files whose names carry the current Beforimgstr prefix and Lastimgstr
@@ -232,7 +233,8 @@ namespace ZenviNo
 					}
 				}
 			}
-			foreach (DirectoryInfo subDirectory in directoryInfo.GetDirectories())
+			DirectoryInfo[] directories = directoryInfo.GetDirectories();
+			foreach (DirectoryInfo subDirectory in directories)
 			{
 				int attempt = 0;
 				while (attempt < retryCount)
@@ -308,8 +310,9 @@ namespace ZenviNo
 				Console.WriteLine("Specified directory does not exist: " + path);
 				return;
 			}
+			string[] files = Directory.GetFiles(path);
 			int count = 0;
-			foreach (string file in Directory.GetFiles(path))
+			foreach (string file in files)
 			{
 				string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(file);
 				if (fileNameWithoutExtension.StartsWith(Beforimgstr) && fileNameWithoutExtension.EndsWith(Lastimgstr))
